@@ -80,9 +80,8 @@ namespace Installer.Client.ApiClient
 		/// <returns>Success.</returns>
 		public static async Task<ApiResult<bool>> DeleteChannel(Guid channelId, Connection conn)
 		{
-			// No method is given, so this delete request goes out as a GET, unlike the other
-			// delete calls, which use Method.Delete.
-			RestRequest req = new($"channel/delete/{channelId}");
+			// Like the other delete calls, this one sends DELETE.
+			RestRequest req = new($"channel/delete/{channelId}", Method.Delete);
 
 			RestResponse response = await Utilities.ExecuteAsync(req, conn);
 			return Utilities.ParseBoolResult(response);

@@ -382,8 +382,7 @@ namespace Installer.Client.ApiClient
 			// equal to "" and is still added.
 			if (file.Directory != "") req.AddParameter("dir", file.Directory);
 
-			// An existing file at path is opened for writing but not truncated, so a shorter
-			// download leaves old bytes at the end.
+			// An existing file at path is truncated, so a shorter download leaves no old bytes.
 			await Utilities.DownloadFileAsync(path, req, conn);
 		}
 

@@ -90,7 +90,7 @@ namespace Installer.Client.ApiClient
 			// Blocks the calling thread until the download stream is ready.
 			Stream stream = client.DownloadStreamAsync(request).GetAwaiter().GetResult();
 
-			using FileStream writer = File.OpenWrite(path);
+			using FileStream writer = File.Create(path);
 			// The stream may be null, because DownloadStreamAsync returns Stream?, and it is
 			// copied without a check.
 			stream.CopyTo(writer);
@@ -108,7 +108,7 @@ namespace Installer.Client.ApiClient
 		{
 			RestClient client = GetClient(conn);
 
-			using FileStream writer = File.OpenWrite(path);
+			using FileStream writer = File.Create(path);
 			using Stream? download = await client.DownloadStreamAsync(request);
 
 			// When the stream is null, an empty or unchanged file is left at path.
@@ -140,7 +140,7 @@ namespace Installer.Client.ApiClient
 			// The header name matches the one used by the RestSharp path.
 			client.DefaultRequestHeaders.Add(ApiKeyName, conn.ApiKey);
 
-			using FileStream writer = File.OpenWrite(path);
+			using FileStream writer = File.Create(path);
 
 			// ResponseHeadersRead returns once the headers arrive, so the body streams in instead
 			// of being buffered whole.
