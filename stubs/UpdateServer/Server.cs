@@ -61,7 +61,7 @@ namespace UpdateServer
 				ProductResponse product = new() { Id = Guid.NewGuid(), Name = req.Name };
 				return store.Products[product.Id] = product;
 			});
-			api.MapDelete("product/delete/{id:guid}", (Guid id) => Done(store.Products.Remove(id)));
+			api.MapDelete("product/delete/{id:guid}", (Guid id) => Done(store.RemoveProduct(id)));
 			api.MapPost("product/relate/{productId:guid}/{neededId:guid}", (Guid productId, Guid neededId) =>
 			{
 				if (!store.Products.TryGetValue(productId, out ProductResponse? product) || !store.Products.ContainsKey(neededId))
@@ -72,6 +72,7 @@ namespace UpdateServer
 			api.MapPost("product/unrelate/{productId:guid}/{neededId:guid}", (Guid productId, Guid neededId) =>
 				Done(store.Products.TryGetValue(productId, out ProductResponse? product) && store.Products.ContainsKey(neededId)
 					&& product.Needs.Remove(neededId)));
+			VersionRoutes.Map(api, store);
 
 			await app.StartAsync();
 			return app;

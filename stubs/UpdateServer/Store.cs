@@ -21,5 +21,69 @@ namespace UpdateServer
 		///     Products by ID.
 		/// </summary>
 		public Dictionary<Guid, ProductResponse> Products { get; } = new();
+
+		/// <summary>
+		///     Versions by ID; Archived is set by Version.
+		/// </summary>
+		public Dictionary<Guid, ProductVersionResponse> Versions { get; } = new();
+
+		/// <summary>
+		///     Releases in the order they were made.
+		/// </summary>
+		public List<ReleaseResponse> Releases { get; } = new();
+
+		/// <summary>
+		///     Install and update log entries.
+		/// </summary>
+		public List<string> Logs { get; } = new();
+
+		/// <summary>
+		///     The ID of a product's version released last on a channel, or null.
+		/// </summary>
+		public Guid? CurrentId(Guid productId, Guid channelId)
+		{
+			return Releases.LastOrDefault(r => r.ChannelId == channelId && Versions[r.VersionId].ProductId == productId)?.VersionId;
+		}
+
+		/// <summary>
+		///     A version with Archived set: it was released, and on every channel it was released on
+		///     a newer release has replaced it. Null when the version is unknown.
+		/// </summary>
+		public ProductVersionResponse? Version(Guid id)
+		{
+			if (!Versions.TryGetValue(id, out ProductVersionResponse? version)) return null;
+			List<Guid> channels = Releases.Where(r => r.VersionId == id).Select(r => r.ChannelId).ToList();
+			version.Archived = channels.Count > 0 && channels.All(c => CurrentId(version.ProductId, c) != id);
+			return version;
+		}
+
+		/// <summary>
+		///     Removes a version with its releases.
+		/// </summary>
+		public bool RemoveVersion(Guid id)
+		{
+			Releases.RemoveAll(r => r.VersionId == id);
+			return Versions.Remove(id);
+		}
+
+		/// <summary>
+		///     Removes a product with its versions.
+		/// </summary>
+		public bool RemoveProduct(Guid id)
+		{
+			foreach (Guid version in Versions.Values.Where(v => v.ProductId == id).Select(v => v.Id).ToList())
+				RemoveVersion(version);
+			return Products.Remove(id);
+		}
+
+		/// <summary>
+		///     Keeps a log entry and writes it to the console.
+		/// </summary>
+		public IResult Log(string line)
+		{
+			Logs.Add(line);
+			Console.WriteLine(line);
+			return Results.Ok();
+		}
 	}
 }
