@@ -73,6 +73,7 @@ namespace UpdateServer
 				Done(store.Products.TryGetValue(productId, out ProductResponse? product) && store.Products.ContainsKey(neededId)
 					&& product.Needs.Remove(neededId)));
 			VersionRoutes.Map(api, store);
+			FileRoutes.Map(api, store);
 
 			await app.StartAsync();
 			return app;

@@ -33,6 +33,21 @@ namespace UpdateServer
 		public List<ReleaseResponse> Releases { get; } = new();
 
 		/// <summary>
+		///     Each version's files, by version ID.
+		/// </summary>
+		public Dictionary<Guid, List<FileResponse>> Files { get; } = new();
+
+		/// <summary>
+		///     File contents by their hash, each kept once.
+		/// </summary>
+		public Dictionary<string, byte[]> Contents { get; } = new();
+
+		/// <summary>
+		///     Built zip archives by version ID.
+		/// </summary>
+		public Dictionary<Guid, byte[]> Archives { get; } = new();
+
+		/// <summary>
 		///     Install and update log entries.
 		/// </summary>
 		public List<string> Logs { get; } = new();
@@ -63,6 +78,8 @@ namespace UpdateServer
 		public bool RemoveVersion(Guid id)
 		{
 			Releases.RemoveAll(r => r.VersionId == id);
+			Files.Remove(id);
+			Archives.Remove(id);
 			return Versions.Remove(id);
 		}
 

@@ -18,6 +18,7 @@ namespace UpdateServer
 			{
 				if (!store.Products.ContainsKey(req.ProductId)) return Results.NotFound();
 				ProductVersionResponse version = new() { Id = Guid.NewGuid(), ProductId = req.ProductId, Version = req.Version };
+				store.Files[version.Id] = new();
 				return Results.Ok(store.Versions[version.Id] = version);
 			});
 			api.MapGet("version/get/{id:guid}", (Guid id) => Found(store.Version(id)));

@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Installer.Client.ApiClient;
+using Installer.Models;
 using Installer.Models.Requests;
 using Installer.Models.Responses;
 using Microsoft.Extensions.DependencyInjection;
+using RestSharp;
 using UpdateServer;
 using Xunit;
 
@@ -37,6 +43,35 @@ namespace Installer.Tests
 		private async Task<Guid> Channel(string name)
 		{
 			return (await ApiChannel.CreateChannel(new CreateChannelRequest { Name = name }, _conn)).Value!.Id;
+		}
+
+		private async Task<(Guid Product, Guid Channel, Guid First, Guid Second)> TwoVersions(string product)
+		{
+			Guid id = await Product(product);
+			return (id, await Channel("stable"), await Version(id, "1.0.0"), await Version(id, "2.0.0"));
+		}
+
+		private static string LocalFile(string name, string text)
+		{
+			string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, name);
+			File.WriteAllText(path, text);
+			return path;
+		}
+
+		private async Task<Guid> VersionWithFiles(Guid product, params (string Directory, string Name, string Text)[] files)
+		{
+			Guid version = await Version(product, "1.0.0");
+			foreach (var file in files)
+				await ApiVersion.AddFile(version, file.Directory, LocalFile(file.Name, file.Text), _conn);
+			return version;
+		}
+
+		private class Reports : List<ProgressData>, IProgress<ProgressData>
+		{
+			public void Report(ProgressData value)
+			{
+				Add(value);
+			}
 		}
 
 		[Fact]
@@ -124,10 +159,7 @@ namespace Installer.Tests
 		[Fact]
 		public async Task Job06_Releases()
 		{
-			Guid product = await Product("player");
-			Guid channel = await Channel("release");
-			Guid first = await Version(product, "1.0.0");
-			Guid second = await Version(product, "2.0.0");
+			var (product, channel, first, second) = await TwoVersions("player");
 			Assert.Equal(ResultType.Empty, (await ApiProduct.GetCurrent(product, channel, _conn)).Code);
 
 			Assert.Equal(first, (await ApiVersion.Release(first, channel, _conn)).Value!.VersionId);
@@ -149,10 +181,7 @@ namespace Installer.Tests
 		[Fact]
 		public async Task Job07_UpdateCheck()
 		{
-			Guid product = await Product("viewer");
-			Guid channel = await Channel("stable");
-			Guid first = await Version(product, "1.0.0");
-			Guid second = await Version(product, "2.0.0");
+			var (product, channel, first, second) = await TwoVersions("viewer");
 			await ApiVersion.Release(first, channel, _conn);
 			await ApiVersion.Release(second, channel, _conn);
 
@@ -176,6 +205,81 @@ namespace Installer.Tests
 		}
 
 		[Fact]
+		public async Task Job09_VersionFiles()
+		{
+			Guid product = await Product("suite");
+			Guid first = await Version(product, "1.0.0");
+			Guid second = await Version(product, "1.1.0");
+
+			string hash = (await ApiVersion.AddFile(first, "", LocalFile("readme.txt", "hello"), _conn)).Value!;
+			Assert.Equal("2cf24dba5fb0a30e26e83b2ac5b9e29e1b161e5c1fa7425e73043362938b9824", hash);
+			string libHash = (await ApiVersion.AddFile(first, "lib", LocalFile("core.dll", "core"), _conn)).Value!;
+			Assert.Equal(libHash, (await ApiVersion.GetFile(first, "lib", "core.dll", _conn)).Value!.Hash);
+			Assert.Equal(new[] { "readme.txt", "core.dll" }, (await ApiVersion.GetAllFiles(first, _conn)).Value!.Select(f => f.Name));
+
+			Assert.True((await ApiVersion.CopyFile(first, second, "", "readme.txt", hash, _conn)).Value);
+			Assert.Equal(hash, (await ApiVersion.GetFile(second, "", "readme.txt", _conn)).Value!.Hash);
+			Assert.Equal(ResultType.NotFound, (await ApiVersion.CopyFile(first, second, "lib", "core.dll", hash, _conn)).Code);
+
+			Assert.True((await ApiVersion.DeleteFile(first, "lib", "core.dll", _conn)).Value);
+			Assert.Equal(ResultType.NotFound, (await ApiVersion.GetFile(first, "lib", "core.dll", _conn)).Code);
+			Assert.True((await ApiVersion.PurgeFiles(first, _conn)).Value);
+			Assert.DoesNotContain(libHash, _store.Contents.Keys);
+			Assert.True((await ApiVersion.DeleteFiles(first, _conn)).Value);
+			Assert.Empty((await ApiVersion.GetAllFiles(first, _conn)).Value!);
+			Assert.True((await ApiVersion.PurgeFilesAsync(first, _conn)).Value);
+			Assert.Contains(hash, _store.Contents.Keys);
+		}
+
+		[Fact]
+		public async Task Job10_Compare()
+		{
+			Guid product = await Product("compared");
+			Guid old = await VersionWithFiles(product, ("", "same.txt", "same"), ("", "changed.txt", "old"), ("", "deleted.txt", "gone"));
+			Guid now = await VersionWithFiles(product, ("", "same.txt", "same"), ("", "changed.txt", "new"), ("bin", "new.txt", "new"));
+
+			var files = (await ApiVersion.Compare(old, now, _conn)).Value!;
+
+			Assert.Equal(3, files.Count);
+			Assert.Equal(FileStatus.Changed, files.Single(f => f.Name == "changed.txt").Status);
+			Assert.Equal(FileStatus.New, files.Single(f => f.Name == "new.txt").Status);
+			Assert.Equal(FileStatus.Deleted, files.Single(f => f.Name == "deleted.txt").Status);
+		}
+
+		[Fact]
+		public async Task Job11_DownloadFile()
+		{
+			Guid version = await VersionWithFiles(await Product("downloaded"), ("bin", "app.txt", "new"));
+			FileResponse file = (await ApiVersion.GetFile(version, "bin", "app.txt", _conn)).Value!;
+			string path = LocalFile("app.txt", "an older, longer file");
+
+			await ApiVersion.DownloadFileAsync(version, file, path, _conn);
+			Assert.Equal("new", File.ReadAllText(path));
+
+			string other = LocalFile("copy.txt", "an older, longer file");
+			RestRequest req = new RestRequest($"version/file/download/{version}").AddParameter("name", "app.txt").AddParameter("dir", "bin");
+			Utilities.DownloadFile(other, req, _conn);
+			Assert.Equal("new", File.ReadAllText(other));
+		}
+
+		[Fact]
+		public async Task Job12_VersionArchive()
+		{
+			Guid version = await VersionWithFiles(await Product("archived"), ("", "a.txt", "a"), ("docs", "b.txt", "b"));
+			string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "version.zip");
+			Reports progress = new();
+
+			Assert.False(await ApiVersion.DownloadVersionAsync(version, path, _conn, progress));
+			Assert.False(File.Exists(path));
+
+			Assert.True((await ApiVersion.CreateVersionArchive(version, _conn)).Value);
+			Assert.True(await ApiVersion.DownloadVersionAsync(version, path, _conn, progress));
+			Assert.NotEmpty(progress);
+			using ZipArchive zip = ZipFile.OpenRead(path);
+			Assert.Equal(new[] { "a.txt", "docs/b.txt" }, zip.Entries.Select(e => e.FullName));
+		}
+
+		[Fact]
 		public async Task Job13_ApiKey()
 		{
 			Assert.Equal(ServerFixture.Key, Utilities.GetApiKey());
@@ -183,6 +287,17 @@ namespace Installer.Tests
 			Connection wrong = new() { Url = _conn.Url, ApiKey = "wrong" };
 			Assert.Equal(ResultType.Unauthenticated, (await ApiProduct.GetAllProducts(wrong)).Code);
 			Assert.False(await ApiProduct.Exists(await Product("keyed"), wrong));
+		}
+
+		[Fact]
+		public async Task Job14_Execute()
+		{
+			Guid product = await Product("blocking");
+
+			RestResponse response = Utilities.Execute(new RestRequest($"product/get/{product}"), _conn);
+
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			Assert.Contains("blocking", response.Content);
 		}
 	}
 }
