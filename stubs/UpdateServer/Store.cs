@@ -1,3 +1,4 @@
+// Part of the update server's in-memory stand-in (see Server.cs).
 using Installer.Models.Responses;
 
 namespace UpdateServer
