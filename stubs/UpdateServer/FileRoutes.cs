@@ -23,8 +23,9 @@ namespace UpdateServer
 				IFormFile file = (await request.ReadFormAsync()).Files["file"]!;
 				using MemoryStream content = new();
 				await file.CopyToAsync(content);
-				string hash = Convert.ToHexStringLower(SHA256.HashData(content.ToArray()));
-				store.Contents[hash] = content.ToArray();
+				byte[] bytes = content.ToArray();
+				string hash = Convert.ToHexStringLower(SHA256.HashData(bytes));
+				store.Contents[hash] = bytes;
 				Put(files, new FileResponse { Directory = directory ?? "", Name = file.FileName, Hash = hash });
 				return Results.Ok(hash);
 			});

@@ -96,8 +96,7 @@ namespace Installer.Tests
 		[Fact]
 		public async Task Job02_Channels()
 		{
-			var created = await ApiChannel.CreateChannel(new CreateChannelRequest { Name = "stable" }, _conn);
-			Guid id = created.Value!.Id;
+			Guid id = await Channel("stable");
 
 			Assert.Equal("stable", (await ApiChannel.GetChannel(id, _conn)).Value!.Name);
 			Assert.True(await ApiChannel.Exists(id, _conn));
