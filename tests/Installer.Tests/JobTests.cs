@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Installer.Client.ApiClient;
 using Installer.Models;
@@ -259,6 +260,13 @@ namespace Installer.Tests
 			RestRequest req = new RestRequest($"version/file/download/{version}").AddParameter("name", "app.txt").AddParameter("dir", "bin");
 			Utilities.DownloadFile(other, req, _conn);
 			Assert.Equal("new", File.ReadAllText(other));
+
+			// A failed download leaves the file as it was.
+			await ApiVersion.DownloadFileAsync(version, new FileResponse { Directory = "bin", Name = "none.txt" }, path, _conn);
+			Assert.Equal("new", File.ReadAllText(path));
+			RestRequest missing = new RestRequest($"version/file/download/{version}").AddParameter("name", "none.txt");
+			Assert.Throws<HttpRequestException>(() => Utilities.DownloadFile(other, missing, _conn));
+			Assert.Equal("new", File.ReadAllText(other));
 		}
 
 		[Fact]
@@ -272,7 +280,9 @@ namespace Installer.Tests
 			Assert.False(File.Exists(path));
 
 			Assert.True((await ApiVersion.CreateVersionArchive(version, _conn)).Value);
+			File.WriteAllText(path, new string('x', 100000));
 			Assert.True(await ApiVersion.DownloadVersionAsync(version, path, _conn, progress));
+			Assert.Equal(_store.Archives[version], File.ReadAllBytes(path));
 			Assert.NotEmpty(progress);
 			using ZipArchive zip = ZipFile.OpenRead(path);
 			Assert.Equal(new[] { "a.txt", "docs/b.txt" }, zip.Entries.Select(e => e.FullName));

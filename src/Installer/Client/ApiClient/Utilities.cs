@@ -26,7 +26,7 @@ namespace Installer.Client.ApiClient
 		/// <returns>The built rest client.</returns>
 		public static RestClient GetClient(Connection conn)
 		{
-			// A new client is made on every call and is never disposed.
+			// A new client is made on every call; the caller disposes it.
 			RestClient restClient = new(conn.Url);
 			restClient.AddDefaultHeader(ApiKeyName, conn.ApiKey);
 
@@ -54,7 +54,7 @@ namespace Installer.Client.ApiClient
 		/// <returns>Rest client response.</returns>
 		public static RestResponse Execute(RestRequest request, Connection conn)
 		{
-			RestClient client = GetClient(conn);
+			using RestClient client = GetClient(conn);
 
 			// Sync request.
 			return client.ExecuteAsync(request).GetAwaiter().GetResult();
@@ -68,7 +68,7 @@ namespace Installer.Client.ApiClient
 		/// <returns>Rest client response.</returns>
 		public static async Task<RestResponse> ExecuteAsync(RestRequest request, Connection conn)
 		{
-			RestClient client = GetClient(conn);
+			using RestClient client = GetClient(conn);
 			// A failed transport returns a response rather than throwing, and its status code then
 			// maps to an error.
 			RestResponse response = await client.ExecuteAsync(request);
@@ -85,14 +85,14 @@ namespace Installer.Client.ApiClient
 		/// <param name="conn">API Connection.</param>
 		public static void DownloadFile(string path, RestRequest request, Connection conn)
 		{
-			RestClient client = GetClient(conn);
+			using RestClient client = GetClient(conn);
 
-			// Blocks the calling thread until the download stream is ready.
-			Stream stream = client.DownloadStreamAsync(request).GetAwaiter().GetResult();
+			// Blocks the calling thread until the download stream is ready. A failed request gives
+			// no stream and throws here, before the file at path is touched.
+			using Stream stream = client.DownloadStreamAsync(request).GetAwaiter().GetResult()
+				?? throw new HttpRequestException($"The download of {request.Resource} failed.");
 
 			using FileStream writer = File.Create(path);
-			// The stream may be null, because DownloadStreamAsync returns Stream?, and it is
-			// copied without a check.
 			stream.CopyTo(writer);
 			writer.Flush();
 			writer.Close();
@@ -106,14 +106,14 @@ namespace Installer.Client.ApiClient
 		/// <param name="conn">API Connection.</param>
 		public static async Task DownloadFileAsync(string path, RestRequest request, Connection conn)
 		{
-			RestClient client = GetClient(conn);
+			using RestClient client = GetClient(conn);
 
-			using FileStream writer = File.Create(path);
 			using Stream? download = await client.DownloadStreamAsync(request);
 
-			// When the stream is null, an empty or unchanged file is left at path.
+			// When the stream is null, the file at path is left unchanged.
 			if (download != null)
 			{
+				using FileStream writer = File.Create(path);
 				// This copy is synchronous inside the async method.
 				download.CopyTo(writer);
 				writer.Flush();
@@ -132,7 +132,7 @@ namespace Installer.Client.ApiClient
 		{
 			// Unlike the other helpers, this one uses HttpClient so it can read the body as it
 			// arrives.
-			HttpClient client = new HttpClient()
+			using HttpClient client = new HttpClient()
 			{
 				BaseAddress = new Uri(conn.Url)
 			};
@@ -144,7 +144,7 @@ namespace Installer.Client.ApiClient
 
 			// ResponseHeadersRead returns once the headers arrive, so the body streams in instead
 			// of being buffered whole.
-			HttpResponseMessage download = await client.GetAsync($"api/{uri}", HttpCompletionOption.ResponseHeadersRead);
+			using HttpResponseMessage download = await client.GetAsync($"api/{uri}", HttpCompletionOption.ResponseHeadersRead);
 
 			// ContentLength is null when the server omits it; the reported total is then 0.
 			var length = download.Content.Headers.ContentLength;
