@@ -71,10 +71,7 @@ namespace Installer.Client.ApiClient
 			using RestClient client = GetClient(conn);
 			// A failed transport returns a response rather than throwing, and its status code then
 			// maps to an error.
-			RestResponse response = await client.ExecuteAsync(request);
-
-			// Async request.
-			return response;
+			return await client.ExecuteAsync(request);
 		}
 
 		/// <summary>
