@@ -18,14 +18,14 @@ using Xunit;
 namespace Installer.Tests
 {
 	/// <summary>
-	///     One test a job of ../shared/JOBS.md, through the library against the server's stand-in.
+	///     Tests of the library's calls against the server's stand-in.
 	/// </summary>
-	public class JobTests : IClassFixture<ServerFixture>
+	public class ApiClientTests : IClassFixture<ServerFixture>
 	{
 		private readonly Connection _conn;
 		private readonly Store _store;
 
-		public JobTests(ServerFixture server)
+		public ApiClientTests(ServerFixture server)
 		{
 			_conn = server.Conn;
 			_store = server.App.Services.GetRequiredService<Store>();
@@ -76,7 +76,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job01_AccessCodes()
+		public async Task AccessCodes()
 		{
 			var first = await ApiAccess.CreateAccessCode(new AccessCodeResponse { Name = "first" }, _conn);
 			var second = await ApiAccess.CreateAccessCode(new AccessCodeResponse { Name = "second" }, _conn);
@@ -95,7 +95,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job02_Channels()
+		public async Task Channels()
 		{
 			Guid id = await Channel("stable");
 
@@ -109,7 +109,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job03_Products()
+		public async Task Products()
 		{
 			Guid id = await Product("editor");
 
@@ -123,7 +123,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job04_ProductRelations()
+		public async Task ProductRelations()
 		{
 			Guid app = await Product("app");
 			Guid runtime = await Product("runtime");
@@ -137,7 +137,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job05_Versions()
+		public async Task Versions()
 		{
 			Guid product = await Product("tool");
 			Guid first = await Version(product, "1.0.0");
@@ -157,7 +157,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job06_Releases()
+		public async Task Releases()
 		{
 			var (product, channel, first, second) = await TwoVersions("player");
 			Assert.Equal(ResultType.Empty, (await ApiProduct.GetCurrent(product, channel, _conn)).Code);
@@ -179,7 +179,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job07_UpdateCheck()
+		public async Task UpdateCheck()
 		{
 			var (product, channel, first, second) = await TwoVersions("viewer");
 			await ApiVersion.Release(first, channel, _conn);
@@ -193,7 +193,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job08_Logs()
+		public async Task Logs()
 		{
 			Guid version = Guid.NewGuid(), next = Guid.NewGuid(), channel = Guid.NewGuid(), machine = Guid.NewGuid();
 
@@ -205,7 +205,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job09_VersionFiles()
+		public async Task VersionFiles()
 		{
 			Guid product = await Product("suite");
 			Guid first = await Version(product, "1.0.0");
@@ -232,7 +232,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job10_Compare()
+		public async Task Compare()
 		{
 			Guid product = await Product("compared");
 			Guid old = await VersionWithFiles(product, ("", "same.txt", "same"), ("", "changed.txt", "old"), ("", "deleted.txt", "gone"));
@@ -247,7 +247,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job11_DownloadFile()
+		public async Task DownloadFile()
 		{
 			Guid version = await VersionWithFiles(await Product("downloaded"), ("bin", "app.txt", "new"));
 			FileResponse file = (await ApiVersion.GetFile(version, "bin", "app.txt", _conn)).Value!;
@@ -270,7 +270,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job12_VersionArchive()
+		public async Task VersionArchive()
 		{
 			Guid version = await VersionWithFiles(await Product("archived"), ("", "a.txt", "a"), ("docs", "b.txt", "b"));
 			string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "version.zip");
@@ -289,7 +289,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job13_ApiKey()
+		public async Task ApiKey()
 		{
 			Assert.Equal(ServerFixture.Key, Utilities.GetApiKey());
 
@@ -299,7 +299,7 @@ namespace Installer.Tests
 		}
 
 		[Fact]
-		public async Task Job14_Execute()
+		public async Task Execute()
 		{
 			Guid product = await Product("blocking");
 
